@@ -32,6 +32,7 @@ namespace Sound_Loader
             this.btn_AddFile = new System.Windows.Forms.Button();
             this.btn_Write = new System.Windows.Forms.Button();
             this.btn_Exit = new System.Windows.Forms.Button();
+            this.btn_ReadFlashSize = new System.Windows.Forms.Button();
             this.stp_Status = new System.Windows.Forms.StatusStrip();
             this.tsl_Status = new System.Windows.Forms.ToolStripStatusLabel();
             this.tsb_Porgress = new System.Windows.Forms.ToolStripProgressBar();
@@ -74,6 +75,16 @@ namespace Sound_Loader
             this.btn_Exit.Text = "E&xit";
             this.btn_Exit.UseVisualStyleBackColor = true;
             this.btn_Exit.Click += new System.EventHandler(this.btn_Exit_Click);
+            // 
+            // btn_ReadFlashSize
+            // 
+            this.btn_ReadFlashSize.Location = new System.Drawing.Point(405, 100);
+            this.btn_ReadFlashSize.Name = "btn_ReadFlashSize";
+            this.btn_ReadFlashSize.Size = new System.Drawing.Size(75, 23);
+            this.btn_ReadFlashSize.TabIndex = 19;
+            this.btn_ReadFlashSize.Text = "&Flash Size";
+            this.btn_ReadFlashSize.UseVisualStyleBackColor = true;
+            this.btn_ReadFlashSize.Click += new System.EventHandler(this.btn_ReadFlashSize_Click);
             // 
             // stp_Status
             // 
@@ -182,6 +193,7 @@ namespace Sound_Loader
             this.Controls.Add(this.lbl_filename);
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.stp_Status);
+            this.Controls.Add(this.btn_ReadFlashSize);
             this.Controls.Add(this.btn_Exit);
             this.Controls.Add(this.btn_Write);
             this.Controls.Add(this.btn_AddFile);
@@ -211,6 +223,7 @@ namespace Sound_Loader
         private System.Windows.Forms.Button btn_AddFile;
         private System.Windows.Forms.Button btn_Write;
         private System.Windows.Forms.Button btn_Exit;
+        private System.Windows.Forms.Button btn_ReadFlashSize;
         private System.Windows.Forms.StatusStrip stp_Status;
         private System.Windows.Forms.ToolStripStatusLabel tsl_Status;
         private System.Windows.Forms.ToolStripProgressBar tsb_Porgress;

@@ -762,7 +762,34 @@ namespace Sound_Loader
             return u32TableAddr;
         }
 
-       
+        /// <summary>
+        /// Sets m_intSPI from the capacity code of the flash's JEDEC ID (log2 of its size in
+        /// bytes): 0x11 (128 KiB) gives index 0, 0x14 (1 MiB) gives 3. A code outside 0x11 to
+        /// 0x18 gives an index that DisplayLength reports as unknown. With no device or no
+        /// driver library m_intSPI keeps its value.
+        /// </summary>
+        private unsafe void Read_SPI_Size()
+        {
+            byte[] bytID = new Byte[3];
+            int intID;
+
+            try
+            {
+                intID = W55U.W55UOpen(0);
+                if (intID < 0)
+                    return;
+
+                fixed (Byte* bytIDData = bytID)
+                {
+                    if (W55U.W55UReadFlashID(intID, bytIDData, 3) == true)
+                        m_intSPI = bytID[2] - 0x11;
+                }
+                W55U.W55UClose(intID);
+            }
+            catch (DllNotFoundException)
+            {
+            }
+        }
 
         private void btn_ReadFlashSize_Click(object sender, EventArgs e)
         {

@@ -20,10 +20,10 @@ namespace Sound_Loader
         /// Read and write the bridge's port register, intLen bytes.
         /// </summary>
         [DllImport("W55UHidDriver.dll")]
-        public static extern void W55UGetBP0(int intCommID, byte* bytData, int intLen);
+        public static extern bool W55UGetBP0(int intCommID, byte* bytData, int intLen);
 
         [DllImport("W55UHidDriver.dll")]
-        public static extern void W55USetBP0(int intCommID, byte* bytData, int intLen);
+        public static extern bool W55USetBP0(int intCommID, byte* bytData, int intLen);
 
         /// <summary>
         /// Reads the flash's JEDEC ID: manufacturer, memory type and capacity code.

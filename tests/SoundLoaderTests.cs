@@ -21,7 +21,7 @@ namespace Sound_Loader.Tests
         SoundLoader frmLoader;
         List<string> lstMessages = new List<string>();
         string strPick;
-        Timer tmrDialogs = new Timer();
+        Timer tmrDialogs;
 
         [SetUp]
         public void SetUp()
@@ -36,7 +36,8 @@ namespace Sound_Loader.Tests
         [TearDown]
         public void TearDown()
         {
-            tmrDialogs.Dispose();
+            if (tmrDialogs != null)
+                tmrDialogs.Dispose();
             if (frmLoader != null)
                 frmLoader.Dispose();
             frmLoader = null;
@@ -69,6 +70,7 @@ namespace Sound_Loader.Tests
         void ShowForm()
         {
             frmLoader = new SoundLoader();
+            tmrDialogs = new Timer();
             tmrDialogs.Interval = 100;
             tmrDialogs.Tick += delegate
             {
@@ -290,14 +292,17 @@ namespace Sound_Loader.Tests
             ShowForm();
             // Write with no file picked leaves the device open.
             Get<Button>("btn_Write").PerformClick();
-            Assert.Less((int)W55UCall("W55UOpen", 0), 0);
+            int intCommID = Get<int>("intCommID");
+            byte[] bytData = new byte[4];
+            fixed (byte* bytCommData = bytData)
+            {
+                Assert.IsTrue((bool)W55UCall("W55UGetBP0", intCommID, (IntPtr)bytCommData, 4));
 
-            Get<Button>("btn_Exit").PerformClick();
-            Application.DoEvents();
+                Get<Button>("btn_Exit").PerformClick();
+                Application.DoEvents();
 
-            int intID = (int)W55UCall("W55UOpen", 0);
-            Assert.GreaterOrEqual(intID, 0);
-            W55UCall("W55UClose", intID);
+                Assert.IsFalse((bool)W55UCall("W55UGetBP0", intCommID, (IntPtr)bytCommData, 4), "still open");
+            }
         }
     }
 }

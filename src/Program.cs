@@ -11,8 +11,6 @@ namespace Sound_Loader
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new SoundLoader());
         }
     }

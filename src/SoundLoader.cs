@@ -189,6 +189,8 @@ namespace Sound_Loader
                 if (blnOperationStatus == false)
                 {
                     MessageBox.Show("Convert Audio File fail");
+                    W55U.W55UClose(intCommID);
+                    intCommID = -1;
                 }
                 else
                 {
@@ -301,6 +303,11 @@ namespace Sound_Loader
 
                 }
 
+            }
+            else
+            {
+                W55U.W55UClose(intCommID);
+                intCommID = -1;
             }
 
         }        
@@ -957,17 +964,23 @@ namespace Sound_Loader
 
             if (u32ActualLength == 0)
             {
-                this.lbl_status.Text = "Write SPI Flash Success...";
+                bgwWrite.ReportProgress(intProgressCount, "Write SPI Flash Success...");
             }
             return intErrCounr;
         }
 
         /// <summary>
-        /// Only releases a device that is still open, marked by an id other than -1. Here only the
-        /// first two bytes get bit 0x40 set.
+        /// Keeps the window open while the worker programs the flash. Only releases a device that
+        /// is still open, marked by an id other than -1. Here only the first two bytes get bit
+        /// 0x40 set.
         /// </summary>
         private unsafe void SoundLoader_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (bgw_WriteSPI.IsBusy)
+            {
+                e.Cancel = true;
+                return;
+            }
             if (intCommID != -1)
             {
                 byte[] bytData = new Byte[4];

@@ -31,6 +31,8 @@ namespace Sound_Loader.Tests
             strFlash = Path.Combine(strDir, "flash.bin");
             Environment.SetEnvironmentVariable("W55U_FLASH", strFlash);
             lstMessages.Clear();
+            // As .NET does under its debugger: a control touched from the worker thread throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
         }
 
         [TearDown]
@@ -112,11 +114,14 @@ namespace Sound_Loader.Tests
         }
 
         /// <summary>
-        /// Clicks Write and pumps messages until the worker has completed and the buttons are back.
+        /// Clicks Write, runs actWhileWriting, and pumps messages until the worker has completed
+        /// and the buttons are back.
         /// </summary>
-        void Write()
+        void Write(Action actWhileWriting = null)
         {
             Get<Button>("btn_Write").PerformClick();
+            if (actWhileWriting != null)
+                actWhileWriting();
             DateTime dtEnd = DateTime.Now.AddSeconds(60);
             while (Get<Button>("btn_Write").Enabled == false && DateTime.Now < dtEnd)
             {
@@ -196,6 +201,26 @@ namespace Sound_Loader.Tests
             AssertErased(bytFlash, 29 + 22600);
             Assert.IsFalse(File.Exists(Path.Combine(strDir, "tone.rbf")));
             Assert.IsFalse(File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "PackedBin.bin")));
+        }
+
+        [Test]
+        public void Write_WithNoFileOrAFailedConversion_ReleasesTheDevice()
+        {
+            MakeFlash(1024 * 1024);
+            string strBad = Path.Combine(strDir, "bad.wav");
+            File.WriteAllText(strBad, "not a wave file");
+            ShowForm();
+
+            Write();
+            Get<ListBox>("lt_AudioFile").Items.Add(strBad);
+            Get<Label>("lbl_filename").Text = strBad;
+            Write();
+
+            CollectionAssert.AreEqual(new string[] { "Sorry, this Wave file format is not support",
+                "Convert Audio File fail" }, lstMessages);
+            // Both opens were closed, so the next open gets the first handle again.
+            Assert.AreEqual(0, W55UCall("W55UOpen", 0));
+            W55UCall("W55UClose", 0);
         }
 
         [Test]
@@ -286,13 +311,22 @@ namespace Sound_Loader.Tests
         }
 
         [Test]
-        public void Exit_ReleasesADeviceStillOpen()
+        public void Exit_WaitsForTheWrite_AndReleasesADeviceStillOpen()
         {
             MakeFlash(1024 * 1024);
+            string strWav = MakeAudio("tone.wav", 1);
             ShowForm();
-            // Write with no file picked leaves the device open.
-            Get<Button>("btn_Write").PerformClick();
-            int intCommID = Get<int>("intCommID");
+            Get<ListBox>("lt_AudioFile").Items.Add(strWav);
+            Get<Label>("lbl_filename").Text = strWav;
+
+            // Closing the window while the worker programs the flash leaves it open.
+            Write(frmLoader.Close);
+            Assert.IsFalse(frmLoader.IsDisposed);
+            Assert.AreEqual("Write Success", Get<Label>("lbl_status").Text);
+
+            // A device left open, as a Write stopped by an exception leaves it.
+            int intCommID = (int)W55UCall("W55UOpen", 0);
+            typeof(SoundLoader).GetField("intCommID", Private).SetValue(frmLoader, intCommID);
             byte[] bytData = new byte[4];
             fixed (byte* bytCommData = bytData)
             {
@@ -303,6 +337,7 @@ namespace Sound_Loader.Tests
 
                 Assert.IsFalse((bool)W55UCall("W55UGetBP0", intCommID, (IntPtr)bytCommData, 4), "still open");
             }
+            Assert.IsTrue(frmLoader.IsDisposed);
         }
     }
 }

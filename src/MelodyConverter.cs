@@ -30,7 +30,7 @@ namespace Sound_Loader
 
         [DllImport("MelodyConverter.dll", CharSet = CharSet.Ansi)]
         public static extern bool ConvertWAVToMDMWithResample(
-            [MarshalAs(UnmanagedType.LPStr)]string lpszMP3File,
+            [MarshalAs(UnmanagedType.LPStr)]string lpszWAVFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszMDMFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszRBFFile,
             uint dwSampleRate);
@@ -41,14 +41,14 @@ namespace Sound_Loader
         /// </summary>
         [DllImport("MelodyConverter.dll", CharSet = CharSet.Ansi)]
         public static extern bool ConvertOGGToMDMWithResample(
-            [MarshalAs(UnmanagedType.LPStr)]string lpszWAVFile,
+            [MarshalAs(UnmanagedType.LPStr)]string lpszOGGFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszMDMFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszRBFFile,
             uint dwSampleRate);
 
         [DllImport("MelodyConverter.dll", CharSet = CharSet.Ansi)]
         public static extern bool ConvertWMAToMDMWithResample(
-            [MarshalAs(UnmanagedType.LPStr)]string lpszMP3File,
+            [MarshalAs(UnmanagedType.LPStr)]string lpszWMAFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszMDMFile,
             [MarshalAs(UnmanagedType.LPStr)]string lpszRBFFile,
             uint dwSampleRate);

@@ -76,8 +76,7 @@ namespace Sound_Loader
         }
         private void btn_AddFile_Click(object sender, EventArgs e)
         {
-            String strOutFile, strFile;
-            int intStatus;
+            String strFile;
             int intTotalFilesAdded;
 
             intTotalFilesAdded = lt_AudioFile.Items.Count;
@@ -145,7 +144,6 @@ namespace Sound_Loader
                 return;
             }
 
-            string strAudioFileName;
             byte[] bytData = new Byte[4];
 
             m_intAudioCount = lt_AudioFile.Items.Count;
@@ -637,13 +635,10 @@ namespace Sound_Loader
             FileStream fileReader;
             BinaryReader binReader;
             UInt32 u32TableAddr;
-            UInt32 u32DataAddr;
             UInt32 u32FilePhyAddr;
             UInt32 u32FileLogiAddr;
             UInt32 u32AudioLength;
             string strAudioFileName;
-            UInt32 u32AudioIndexCount;
-            u32AudioIndexCount = Convert.ToUInt32(intAudioCount * 13);
 
             uint u32PackFilehead = 0;
             uint i, j;
@@ -702,7 +697,6 @@ namespace Sound_Loader
             u32TableAddr = (UInt32)(intAudioCount * 13 + 16);  // 16 bytes header 13:1 table
             for (j = 0; j < intAudioCount; j++)
             {
-                u32DataAddr = m_u32HeaderLength + j * 9;
                 strAudioFileName = strAudioFileList[j];
                 fileReader = new FileStream(strAudioFileName, FileMode.Open, FileAccess.Read);
                 binReader = new BinaryReader(fileReader);
@@ -912,11 +906,9 @@ namespace Sound_Loader
             FileStream fileReader;
             BinaryReader binReader;
             byte[] bytData = new Byte[WriteBlock];
-            uint u32ContinueLength;
             uint u32WriteLen;
             uint u32RealLen;
             uint u32ActualLength = u32FinalAddr;  //totalWriteBytes
-            uint u32WrittenBlocks = u32ActualLength / WriteBlock;
             uint u32WriteOffset = 0;
 
             fileReader = new FileStream(strBinFile, FileMode.Open, FileAccess.Read);

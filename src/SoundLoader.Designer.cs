@@ -35,7 +35,7 @@ namespace Sound_Loader
             this.btn_ReadFlashSize = new System.Windows.Forms.Button();
             this.stp_Status = new System.Windows.Forms.StatusStrip();
             this.tsl_Status = new System.Windows.Forms.ToolStripStatusLabel();
-            this.tsb_Porgress = new System.Windows.Forms.ToolStripProgressBar();
+            this.tsb_Progress = new System.Windows.Forms.ToolStripProgressBar();
             this.bgw_WriteSPI = new System.ComponentModel.BackgroundWorker();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.lbl_filename = new System.Windows.Forms.Label();
@@ -91,7 +91,7 @@ namespace Sound_Loader
             this.stp_Status.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.stp_Status.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.tsl_Status,
-            this.tsb_Porgress});
+            this.tsb_Progress});
             this.stp_Status.Location = new System.Drawing.Point(0, 219);
             this.stp_Status.Name = "stp_Status";
             this.stp_Status.Size = new System.Drawing.Size(489, 22);
@@ -108,14 +108,14 @@ namespace Sound_Loader
             this.tsl_Status.Text = "Write Progress : ";
             this.tsl_Status.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             // 
-            // tsb_Porgress
+            // tsb_Progress
             // 
-            this.tsb_Porgress.AutoSize = false;
-            this.tsb_Porgress.Margin = new System.Windows.Forms.Padding(1, 3, 2, 3);
-            this.tsb_Porgress.Name = "tsb_Porgress";
-            this.tsb_Porgress.Size = new System.Drawing.Size(180, 16);
-            this.tsb_Porgress.Step = 1;
-            this.tsb_Porgress.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
+            this.tsb_Progress.AutoSize = false;
+            this.tsb_Progress.Margin = new System.Windows.Forms.Padding(1, 3, 2, 3);
+            this.tsb_Progress.Name = "tsb_Progress";
+            this.tsb_Progress.Size = new System.Drawing.Size(180, 16);
+            this.tsb_Progress.Step = 1;
+            this.tsb_Progress.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
             // 
             // bgw_WriteSPI
             // 
@@ -226,7 +226,7 @@ namespace Sound_Loader
         private System.Windows.Forms.Button btn_ReadFlashSize;
         private System.Windows.Forms.StatusStrip stp_Status;
         private System.Windows.Forms.ToolStripStatusLabel tsl_Status;
-        private System.Windows.Forms.ToolStripProgressBar tsb_Porgress;
+        private System.Windows.Forms.ToolStripProgressBar tsb_Progress;
         private System.ComponentModel.BackgroundWorker bgw_WriteSPI;
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.Label lbl_filename;

@@ -812,7 +812,7 @@ namespace Sound_Loader
 
         private void bgw_WriteSPI_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {            
-            this.tsb_Porgress.Value = e.ProgressPercentage;            
+            this.tsb_Progress.Value = e.ProgressPercentage;            
             this.lbl_status.Text = e.UserState as string;        
         }
 
@@ -861,7 +861,7 @@ namespace Sound_Loader
             if (File.Exists(strBinFile))
                 File.Delete(strBinFile);
 
-            tsb_Porgress.Value = 0;
+            tsb_Progress.Value = 0;
             btn_AddFile.Enabled = true;
             btn_Exit.Enabled = true;
             btn_Write.Enabled = true;

@@ -627,14 +627,14 @@ namespace Sound_Loader
         /// </summary>
         private unsafe UInt32 PackAudioFile(string[] strAudioFileList, int intAudioCount, string strBinFile) 
         {
-            byte intData1;
-            byte intData2;
-            byte intData3;
-            byte intData4;
+            byte bytData1;
+            byte bytData2;
+            byte bytData3;
+            byte bytData4;
             FileStream fileWriter;
             FileStream fileReader;
             BinaryReader binReader;
-            UInt32 u32TableAddr;
+            UInt32 u32DataAddr;
             UInt32 u32FilePhyAddr;
             UInt32 u32FileLogiAddr;
             UInt32 u32AudioLength;
@@ -654,25 +654,25 @@ namespace Sound_Loader
             }
 
             // File count as 16-bit little endian.
-            intData1 = (byte)(intAudioCount & 0xff);
-            intData2 = (byte)((intAudioCount >> 8) & 0xff);
+            bytData1 = (byte)(intAudioCount & 0xff);
+            bytData2 = (byte)((intAudioCount >> 8) & 0xff);
 
-            fileWriter.WriteByte(intData1);
+            fileWriter.WriteByte(bytData1);
 
-            fileWriter.WriteByte(intData2);
+            fileWriter.WriteByte(bytData2);
 
             fileWriter.WriteByte(0xff);
             fileWriter.WriteByte(0xff);
-            intData2 = 0;
-            intData4 = 0;
-            intData1 = 0;
-            intData3 = 0;
-            fileWriter.WriteByte(intData1);
-            fileWriter.WriteByte(intData2);
-            fileWriter.WriteByte(intData3);
-            fileWriter.WriteByte(intData4);
+            bytData2 = 0;
+            bytData4 = 0;
+            bytData1 = 0;
+            bytData3 = 0;
+            fileWriter.WriteByte(bytData1);
+            fileWriter.WriteByte(bytData2);
+            fileWriter.WriteByte(bytData3);
+            fileWriter.WriteByte(bytData4);
 
-            intData3 = 0x08;
+            bytData3 = 0x08;
 
             // The remaining header bytes bring the total to 16.
             fileWriter.WriteByte(0xff);
@@ -694,7 +694,7 @@ namespace Sound_Loader
 
             // Data for the first file starts right after the header and table: 1 file * 13 + 16 =
             // 29 (0x1D).
-            u32TableAddr = (UInt32)(intAudioCount * 13 + 16);  // 16 bytes header 13:1 table
+            u32DataAddr = (UInt32)(intAudioCount * 13 + 16);  // 16 bytes header 13:1 table
             for (j = 0; j < intAudioCount; j++)
             {
                 strAudioFileName = strAudioFileList[j];
@@ -705,17 +705,17 @@ namespace Sound_Loader
                 // The data offset is shifted by 0x400000 before mapping. For the first file this
                 // is 0x40001D, which maps to 0x80801D and is written as bytes 1D 80 80 and then
                 // 00.
-                u32FilePhyAddr = u32TableAddr + 0x400000;
+                u32FilePhyAddr = u32DataAddr + 0x400000;
                 u32FileLogiAddr = PhyAddrToLogicalAddr(u32FilePhyAddr);
-                byte btmC = 0;
-                byte btmV = 0;
-                CalculateClkSource(m_SystemClock, m_u32SampleRate, &btmC, &btmV);
+                byte bytTMC = 0;
+                byte bytTMV = 0;
+                CalculateClkSource(m_SystemClock, m_u32SampleRate, &bytTMC, &bytTMV);
 
                 fileWriter.Seek(m_u32HeaderLength + (j * 9), SeekOrigin.Begin);
                 // The prescaler sits in the top two bits and 0x08 is always set. With the current
-                // clock and rate, btmC is 1, so this byte is 0x48.
-                fileWriter.WriteByte((byte)((btmC << 6) | 0x08));
-                fileWriter.WriteByte(btmV);
+                // clock and rate, bytTMC is 1, so this byte is 0x48.
+                fileWriter.WriteByte((byte)((bytTMC << 6) | 0x08));
+                fileWriter.WriteByte(bytTMV);
                 fileWriter.WriteByte((byte)(u32FileLogiAddr & 0xff));
                 fileWriter.WriteByte((byte)((u32FileLogiAddr >> 8) & 0xff));
                 fileWriter.WriteByte((byte)((u32FileLogiAddr >> 16) & 0xff));
@@ -738,13 +738,13 @@ namespace Sound_Loader
 
                 for (i = 0; i < u32AudioLength; i++)
                 {
-                    intData4 = binReader.ReadByte();
-                    fileWriter.WriteByte(intData4);
+                    bytData4 = binReader.ReadByte();
+                    fileWriter.WriteByte(bytData4);
                 }
 
                 // Running data offset. After the loop it equals header + table + all audio, the
                 // full image length.
-                u32TableAddr += u32AudioLength;
+                u32DataAddr += u32AudioLength;
 
                 binReader.Close();
                 fileReader.Close();
@@ -760,7 +760,7 @@ namespace Sound_Loader
                     File.Delete(strAudioFileName);
             }
             fileWriter.Close();
-            return u32TableAddr;
+            return u32DataAddr;
         }
 
         /// <summary>

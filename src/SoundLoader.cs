@@ -526,21 +526,21 @@ namespace Sound_Loader
         /// </summary>
         private unsafe bool CalculateClkSource(uint u32SystemClock, uint u32SampleRate, byte* bytTMC, byte* bytTMV)
         {
-            uint u32expression;
+            uint u32Divider;
             uint u32TempValue;
-            uint ch;
+            uint u32Reload;
 
             if (u32SystemClock < 4000000)
             {
                 if (u32SampleRate < 7900)
                 {
                     *bytTMC = (byte)1;
-                    u32expression = 4;
+                    u32Divider = 4;
                 }
                 else
                 {
                     *bytTMC = (byte)0;
-                    u32expression = 2;
+                    u32Divider = 2;
                 }
             }
             else if (u32SystemClock < 7000000)
@@ -548,17 +548,17 @@ namespace Sound_Loader
                 if (u32SampleRate < 6900)
                 {
                     *bytTMC = (byte)2;
-                    u32expression = 8;
+                    u32Divider = 8;
                 }
                 else if (u32SampleRate < 13700)
                 {
                     *bytTMC = (byte)1;
-                    u32expression = 4;
+                    u32Divider = 4;
                 }
                 else
                 {
                     *bytTMC = (byte)0;
-                    u32expression = 2;
+                    u32Divider = 2;
                 }
             }
             else
@@ -566,26 +566,26 @@ namespace Sound_Loader
                 if (u32SampleRate < 8900)
                 {
                     *bytTMC = (byte)2;
-                    u32expression = 8;
+                    u32Divider = 8;
                 }
                 else if (u32SampleRate < 17700)
                 {
                     *bytTMC = (byte)1;
-                    u32expression = 4;
+                    u32Divider = 4;
                 }
                 else
                 {
                     *bytTMC = (byte)0;
-                    u32expression = 2;
+                    u32Divider = 2;
                 }
             }
 
-            u32TempValue = u32expression * u32SampleRate;
+            u32TempValue = u32Divider * u32SampleRate;
             if ((u32SystemClock % u32TempValue) < u32TempValue / 2)
-                ch = u32SystemClock / u32TempValue;
+                u32Reload = u32SystemClock / u32TempValue;
             else
-                ch = u32SystemClock / u32TempValue + 1;
-            *bytTMV = (byte)(ch - 1);
+                u32Reload = u32SystemClock / u32TempValue + 1;
+            *bytTMV = (byte)(u32Reload - 1);
             return true;
         }        
         /// <summary>

@@ -412,14 +412,14 @@ namespace Sound_Loader
             bool status = true;
             int intLastChar;
 
-            int confirmOperation;
-            string strExtent;
+            int intCompare;
+            string strExtension;
             string strAudioTempFile;
             string strHFile;
 
             intLastChar = strAudioFile.LastIndexOf('.');
             // Upper-casing makes the extension match case-insensitive.
-            strExtent = strAudioFile.Substring(intLastChar + 1).ToUpper();
+            strExtension = strAudioFile.Substring(intLastChar + 1).ToUpper();
             strAudioTempFile = strAudioFile;
             strHFile = strAudioFile;
             strAudioTempFile = strAudioTempFile.Remove(intLastChar);
@@ -427,8 +427,8 @@ namespace Sound_Loader
             strHFile = strHFile.Remove(intLastChar);
             strHFile = strHFile.Insert(intLastChar, ".h");
 
-            confirmOperation = String.Compare(strExtent, "WAV");
-            if (confirmOperation == 0)
+            intCompare = String.Compare(strExtension, "WAV");
+            if (intCompare == 0)
             {                
                 try
                 {
@@ -455,8 +455,8 @@ namespace Sound_Loader
                 }
             }
 
-            confirmOperation = String.Compare(strExtent, "MP3");
-            if (confirmOperation == 0)
+            intCompare = String.Compare(strExtension, "MP3");
+            if (intCompare == 0)
             {
                 try
                 {
@@ -476,8 +476,8 @@ namespace Sound_Loader
                 }
             }
 
-            confirmOperation = String.Compare(strExtent, "WMA");
-            if (confirmOperation == 0)
+            intCompare = String.Compare(strExtension, "WMA");
+            if (intCompare == 0)
             {
                 try
                 {
@@ -495,8 +495,8 @@ namespace Sound_Loader
                     *blnDLLload = false;
                 }
             }
-            confirmOperation = String.Compare(strExtent, "OGG");
-            if (confirmOperation == 0)
+            intCompare = String.Compare(strExtension, "OGG");
+            if (intCompare == 0)
             {
                 try
                 {

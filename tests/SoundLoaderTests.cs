@@ -227,15 +227,15 @@ namespace Sound_Loader.Tests
         public void Write_ConvertAudio_DecodesMp3OggAndWma()
         {
             frmLoader = new SoundLoader();
-            foreach (string strExtent in new string[] { "mp3", "ogg", "wma" })
+            foreach (string strExtension in new string[] { "mp3", "ogg", "wma" })
             {
-                string strRbf = Path.Combine(strDir, strExtent + ".rbf");
+                string strRbf = Path.Combine(strDir, strExtension + ".rbf");
                 bool blnDLLload = true;
-                object objStatus = Call("ConvertAudio", MakeAudio(strExtent + "." + strExtent, 1), strRbf, 11300u,
+                object objStatus = Call("ConvertAudio", MakeAudio(strExtension + "." + strExtension, 1), strRbf, 11300u,
                     (IntPtr)(&blnDLLload));
 
-                Assert.IsTrue((bool)objStatus, strExtent);
-                Assert.AreEqual(11300, new FileInfo(strRbf).Length, 1130, strExtent);
+                Assert.IsTrue((bool)objStatus, strExtension);
+                Assert.AreEqual(11300, new FileInfo(strRbf).Length, 1130, strExtension);
             }
         }
 

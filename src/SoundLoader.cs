@@ -876,7 +876,7 @@ namespace Sound_Loader
         {
             bool blnOperationStatus;            
             int intProgressCount = 0;
-            int intErrCounr = 0;
+            int intErrCode = 0;
 
             bgwWrite.ReportProgress(intProgressCount, "Connect SPI flash"); 
             // With m_intSPI 3 this is 16 blocks * 65536 = 1 MiB.
@@ -887,8 +887,8 @@ namespace Sound_Loader
             if (blnOperationStatus == false)
             {
                 intSPIResult = 0x01;
-                intErrCounr = 0x01;
-                return intErrCounr;
+                intErrCode = 0x01;
+                return intErrCode;
             }
             
             bgwWrite.ReportProgress(intProgressCount, "Erase SPI Flash...");
@@ -898,8 +898,8 @@ namespace Sound_Loader
             if (blnOperationStatus == false)
             {
                 intSPIResult = 0x02;
-                intErrCounr = 0x02;
-                return intErrCounr;
+                intErrCode = 0x02;
+                return intErrCode;
             }
             bgwWrite.ReportProgress(intProgressCount, "SPI programming...");
 
@@ -938,7 +938,7 @@ namespace Sound_Loader
                 if ((blnOperationStatus != true) || (u32WriteLen != u32RealLen))
                 {
                     intSPIResult = 0x03;
-                    intErrCounr = 0x03;
+                    intErrCode = 0x03;
                     break;
                 }
 
@@ -958,7 +958,7 @@ namespace Sound_Loader
             {
                 bgwWrite.ReportProgress(intProgressCount, "Write SPI Flash Success...");
             }
-            return intErrCounr;
+            return intErrCode;
         }
 
         /// <summary>

@@ -200,7 +200,7 @@ namespace Sound_Loader
                 // conversion failed.
                 if( j > 0 )
                 {
-                    strCurrentDirectory = Directory.GetCurrentDirectory().ToString();
+                    strCurrentDirectory = Directory.GetCurrentDirectory();
                     // Fixed name in the current directory. It is recreated on each write and
                     // deleted when the worker completes.
                     strBinFile = strCurrentDirectory + "\\PackedBin.bin";
@@ -395,7 +395,7 @@ namespace Sound_Loader
             }
             if (u32SoundLength != 0)
             {
-                this.lbl_status.Text = Convert.ToSingle(u32SoundLength) + " seconds maximum file length";
+                this.lbl_status.Text = u32SoundLength + " seconds maximum file length";
             }
             else
             {
@@ -534,12 +534,12 @@ namespace Sound_Loader
             {
                 if (u32SampleRate < 7900)
                 {
-                    *bytTMC = (byte)1;
+                    *bytTMC = 1;
                     u32Divider = 4;
                 }
                 else
                 {
-                    *bytTMC = (byte)0;
+                    *bytTMC = 0;
                     u32Divider = 2;
                 }
             }
@@ -547,17 +547,17 @@ namespace Sound_Loader
             {
                 if (u32SampleRate < 6900)
                 {
-                    *bytTMC = (byte)2;
+                    *bytTMC = 2;
                     u32Divider = 8;
                 }
                 else if (u32SampleRate < 13700)
                 {
-                    *bytTMC = (byte)1;
+                    *bytTMC = 1;
                     u32Divider = 4;
                 }
                 else
                 {
-                    *bytTMC = (byte)0;
+                    *bytTMC = 0;
                     u32Divider = 2;
                 }
             }
@@ -565,17 +565,17 @@ namespace Sound_Loader
             {
                 if (u32SampleRate < 8900)
                 {
-                    *bytTMC = (byte)2;
+                    *bytTMC = 2;
                     u32Divider = 8;
                 }
                 else if (u32SampleRate < 17700)
                 {
-                    *bytTMC = (byte)1;
+                    *bytTMC = 1;
                     u32Divider = 4;
                 }
                 else
                 {
-                    *bytTMC = (byte)0;
+                    *bytTMC = 0;
                     u32Divider = 2;
                 }
             }
@@ -645,7 +645,7 @@ namespace Sound_Loader
 
             fileWriter = new FileStream(strBinFile, FileMode.Create, FileAccess.Write);
             fileWriter.Seek(0, SeekOrigin.Begin);
-            if ((u32PackFilehead) > 0)
+            if (u32PackFilehead > 0)
             {
                 for (i = 0; i < u32PackFilehead; i++)
                 {

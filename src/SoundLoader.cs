@@ -694,7 +694,7 @@ namespace Sound_Loader
 
             // Data for the first file starts right after the header and table: 1 file * 13 + 16 =
             // 29 (0x1D).
-            u32DataAddr = (UInt32)(intAudioCount * 13 + 16);  // 16 bytes header 13:1 table
+            u32DataAddr = (UInt32)(intAudioCount * 13) + m_u32HeaderLength;  // 16 bytes header 13:1 table
             for (j = 0; j < intAudioCount; j++)
             {
                 strAudioFileName = strAudioFileList[j];
